@@ -1,7 +1,6 @@
 /*
- * STAND-IN FOR THE GAME (the host), which is not rebuilt: only the types and members that src/ and
- * the start call. Renderer and sound device are not rebuilt either: checkbox rows are written as
- * text, and one-shot sounds are recorded and logged.
+ * STAND-IN FOR THE GAME (the host), not rebuilt: only what src/ and the start call. Checkbox rows
+ * are written as text; one-shot sounds are recorded and logged.
  */
 using System.Globalization;
 using System.Reflection;
@@ -44,7 +43,7 @@ namespace Verse
         public static T GetNamedSilentFail(string defName) => defs.GetValueOrDefault(defName);
     }
 
-    public class ModContentPack { public string RootDir, Name, PackageId; }
+    public class ModContentPack { public string RootDir, PackageId; }
 
     public abstract class Mod
     {
@@ -72,7 +71,7 @@ namespace Verse
         {
             var about = new XmlDocument();
             about.Load(Path.Combine(rootDir, "About", "About.xml"));
-            var pack = new ModContentPack { RootDir = rootDir, Name = about.DocumentElement["name"].InnerText, PackageId = about.DocumentElement["packageId"].InnerText };
+            var pack = new ModContentPack { RootDir = rootDir, PackageId = about.DocumentElement["packageId"].InnerText };
             modAssemblies.AddRange(assemblies);
             // The game's own defs that the mod names.
             DefDatabase<XenotypeDef>.Add(new XenotypeDef { defName = "Baseliner" });

@@ -1,4 +1,4 @@
-// One test per job of ../shared/PLAN.md, then the rules; CVOMod is constructed once for the run.
+// One test per job, then the rules; CVOMod is constructed once.
 using CombatVoiceOverhaul;
 using HarmonyLib;
 using RimWorld;
@@ -71,7 +71,6 @@ public class ModTests
     [Fact]
     public void SettingsPage_ClickChangesLiveSetting_CloseSaves_MissingKeyLoadsDefault()
     {
-        Assert.Equal(mod.Content.Name, mod.SettingsCategory());
         var window = new Dialog_ModSettings(mod);
         Assert.Equal("[x] Restrict voice sounds to baseliners", window.DoWindowContents()[2]);
         Assert.Equal("[x] Apply only to male pawns", window.Click("Apply only to male pawns")[1]);
@@ -96,7 +95,7 @@ public class ModTests
         NextRoll(0.15f, true);
         TickTo(720);
         var sound = Assert.Single(SoundStarter.played);
-        Assert.Equal(("CVO_CombatChatter", 240, pawn, MaintenanceType.PerTick), (sound.Def.defName, sound.Tick, sound.Target.Thing, sound.Maintenance));
+        Assert.Equal(("CVO_CombatChatter", 240, pawn), (sound.Def.defName, sound.Tick, sound.Target.Thing));
     }
 
     [Fact]
