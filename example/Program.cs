@@ -25,7 +25,8 @@ Pawn Spawn(string name, Gender gender = Gender.Male)
 Pawn ann = Spawn("Ann", Gender.Female), bob = Spawn("Bob"), hussar = Spawn("Hussar"), husk = Spawn("Husk"), raider = Spawn("Raider");
 hussar.genes = new Pawn_GeneTracker { Xenotype = new XenotypeDef() };
 husk.health.AddHediff(husked);
-foreach (Pawn colonist in new[] { ann, bob, hussar, husk }) colonist.mindState.enemyTarget = raider;
+Pawn[] colonists = { ann, bob, hussar, husk };
+foreach (Pawn colonist in colonists) colonist.mindState.enemyTarget = raider;
 raider.mindState.enemyTarget = bob;
 Spawn("Fleer").MentalState = new MentalState_PanicFlee();
 
@@ -37,10 +38,11 @@ for (int tick = 0; tick < 60000; tick++)
 }
 
 Console.WriteLine("-- Joy jobs, a social job, wounds, a death --");
-foreach (Pawn colonist in new[] { ann, bob, hussar, husk }) colonist.jobs.StartJob(new Job(new JobDef { joyKind = new JoyKindDef() }));
+foreach (Pawn colonist in colonists) colonist.jobs.StartJob(new Job(new JobDef { joyKind = new JoyKindDef() }));
 ann.jobs.StartJob(new Job(new JobDef { joyKind = JoyKindDefOf.Social }));
-new DamageWorker_AddInjury().Apply(new DamageInfo(10f, raider), bob);
-new DamageWorker_AddInjury().Apply(new DamageInfo(3f, ann), ann);
+var injury = new DamageWorker_AddInjury();
+injury.Apply(new DamageInfo(10f, raider), bob);
+injury.Apply(new DamageInfo(3f, ann), ann);
 raider.Kill(new DamageInfo(30f, bob));
 
 var window = new Dialog_ModSettings(mod);
