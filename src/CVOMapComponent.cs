@@ -63,7 +63,7 @@ namespace CombatVoiceOverhaul
                 // Example: a day ambient played at tick 18000 blocks further day ambients until
                 // tick 27000, after which each 250-tick check has a 25% chance. Night has its own
                 // timestamp, so it is not blocked by a recent day sound.
-                if (def != null && Rand.Chance(0.25f) && currentTick - lastPlayedTick >= 9000)
+                if (def != null && Rand.Chance(0.25f) && (currentTick - lastPlayedTick >= 9000 || currentTick < lastPlayedTick))
                 {
                     IntVec3 randomCell = CellFinder.RandomCell(map);
                     def.PlayOneShot(SoundInfo.InMap(new TargetInfo(randomCell, map), MaintenanceType.None));

@@ -36,7 +36,7 @@ namespace CombatVoiceOverhaul
             {
                 // Example: Pain with cooldown 90, last played at tick 1000; tick 1089 is refused,
                 // tick 1090 is allowed.
-                if (currentTick - last < cooldownTicks) return false;
+                if (currentTick >= last && currentTick - last < cooldownTicks) return false;
             }
             // Checking also consumes: a true result records the current tick, so a caller should
             // ask only when it is about to play.

@@ -332,11 +332,10 @@ namespace Verse.AI
     public class Pawn_JobTracker
     {
         private readonly Pawn pawn;
-        public Job curJob;
         public Pawn_JobTracker(Pawn pawn) { this.pawn = pawn; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void StartJob(Job newJob) => curJob = newJob;
+        public void StartJob(Job newJob) { }
     }
 }
 
@@ -352,7 +351,7 @@ namespace Verse.Sound
         public static SoundInfo InMap(TargetInfo target, MaintenanceType maint = MaintenanceType.None) => new SoundInfo { Target = target, Maintenance = maint, volumeFactor = 1f };
     }
 
-    public record PlayedSound(SoundDef Def, int Tick, TargetInfo Target, float Volume, MaintenanceType Maintenance, string ClipFile);
+    public record PlayedSound(SoundDef Def, int Tick, TargetInfo Target, float Volume);
 
     public static class SoundStarter
     {
@@ -366,7 +365,7 @@ namespace Verse.Sound
                 Log.Error($"Sound {soundDef} has no clip at {clip}");
                 return;
             }
-            played.Add(new PlayedSound(soundDef, Find.TickManager.TicksGame, info.Target, info.volumeFactor, info.Maintenance, clip));
+            played.Add(new PlayedSound(soundDef, Find.TickManager.TicksGame, info.Target, info.volumeFactor));
             Log.Message($"[tick {Find.TickManager.TicksGame}] sound {soundDef} at {info.Target}, volume {info.volumeFactor:0.00}, {info.Maintenance}, clip {clip}");
         }
     }

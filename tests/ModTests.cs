@@ -110,12 +110,12 @@ public class ModTests
     [Fact]
     public void Ambience_Hour20IsDay_Hour21Night_EachKept9000TicksApart()
     {
-        foreach (int tick in new[] { 50000, 52500, 59250, 61500 })
+        foreach (int tick in new[] { 50000, 52500, 59250, 61500, 250 })
         {
             NextRoll(0.25f, true);
             TickTo(tick);
         }
-        Assert.Equal(new[] { "CVO_DayAmbient", "CVO_NightAmbient", "CVO_NightAmbient" }, Played());
+        Assert.Equal(new[] { "CVO_DayAmbient", "CVO_NightAmbient", "CVO_NightAmbient", "CVO_NightAmbient" }, Played());
     }
 
     [Fact]
@@ -197,7 +197,7 @@ public class ModTests
         }
         Assert.True(At(1000, pawn, VoiceCategory.Pain));
         Assert.False(At(1089, pawn, VoiceCategory.Pain));
-        Assert.True(At(1089, pawn, VoiceCategory.Death) && At(1089, other, VoiceCategory.Pain) && At(1090, pawn, VoiceCategory.Pain));
+        Assert.True(At(1089, pawn, VoiceCategory.Death) && At(1089, other, VoiceCategory.Pain) && At(1090, pawn, VoiceCategory.Pain) && At(500, pawn, VoiceCategory.Pain));
     }
 
     [Fact]
